@@ -245,16 +245,22 @@ namespace LANBENEX.Framework.Core
                     cause = "<=";
                     break;
                 case Comparison.Like:
-                    cause = SqlFunction.Like(fieldName, paraName);
+                    cause = SqlFunction.Like(fieldName, GetParameterName(paraName));
                     break;
                 case Comparison.LikeB:
-                    cause = SqlFunction.LikeB(fieldName, paraName);
+                    cause = SqlFunction.LikeB(fieldName, GetParameterName(paraName));
                     break;
                 case Comparison.NotLike:
-                    cause = SqlFunction.Like(fieldName, paraName, true);
+                    cause = SqlFunction.Like(fieldName, GetParameterName(paraName), true);
                     break;
                 case Comparison.NotLikeB:
-                    cause = SqlFunction.LikeB(fieldName, paraName, true);
+                    cause = SqlFunction.LikeB(fieldName, GetParameterName(paraName), true);
+                    break;
+                case Comparison.IsNull:
+                    cause = string.Format("{0} IS NULL", fieldName);
+                    break;
+                case Comparison.IsNotNull:
+                    cause = string.Format("{0} IS NOT NULL", fieldName);
                     break;
                 case Comparison.In:
                     if (type == DataType.Numeric)
@@ -282,14 +288,16 @@ namespace LANBENEX.Framework.Core
             }
 
             string ret = string.Empty;
-            if (comparisonOperator == Comparison.In || comparisonOperator == Comparison.NotIn || comparisonOperator == Comparison.InStr)
+            if (comparisonOperator == Comparison.In || comparisonOperator == Comparison.NotIn || comparisonOperator == Comparison.InStr
+                || comparisonOperator == Comparison.IsNull || comparisonOperator == Comparison.IsNotNull)
             {
                 ret = string.Format("{0}", cause);
             }
             else
             {
                 parameter = DataAccessHelper.CreateParameter(string.Format("{0}", GetParameterName(paraName)), value);
-                if (comparisonOperator == Comparison.Like || comparisonOperator == Comparison.NotLike)
+                if (comparisonOperator == Comparison.Like || comparisonOperator == Comparison.NotLike
+                    || comparisonOperator == Comparison.LikeB || comparisonOperator == Comparison.NotLikeB)
                 {
                     ret = string.Format("{0}", cause);
                 }

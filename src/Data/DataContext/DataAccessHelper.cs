@@ -268,11 +268,11 @@ namespace LANBENEX.Framework.Data.DataContext
             {
                 if (condition.Comparison == Comparison.IsNull || condition.Comparison == Comparison.IsNotNull)
                 {
-                    query.AddWhere(LogicOperator.AND, condition.FieldName, condition.Comparison, condition.Value);
+                    query.AddWhere(LogicOperator.And, condition.FieldName, condition.Comparison, condition.Value);
                 }
                 else
                 {
-                    query.AddWhere(LogicOperator.AND, condition.FieldName, condition.Comparison, condition.Value, prefix: condition.FieldName ?? "");
+                    query.AddWhere(LogicOperator.And, condition.FieldName, condition.Comparison, condition.Value, parameterName: condition.FieldName ?? "");
                 }
             }
             int ret = ExecuteScalar(query, out outScalarValue);

@@ -1,0 +1,8 @@
+namespace LANBENEX.Framework.Entities.Enums
+{
+    public enum DataType
+    {
+        String,
+        Numeric
+    }
+}

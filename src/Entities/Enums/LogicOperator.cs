@@ -1,0 +1,8 @@
+namespace LANBENEX.Framework.Entities.Enums
+{
+    public enum LogicOperator
+    {
+        And,
+        Or
+    }
+}

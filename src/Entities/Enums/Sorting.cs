@@ -1,0 +1,8 @@
+namespace LANBENEX.Framework.Entities.Enums
+{
+    public enum Sorting
+    {
+        Ascending,
+        Descending
+    }
+}

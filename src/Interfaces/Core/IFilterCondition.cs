@@ -1,0 +1,6 @@
+namespace LANBENEX.Framework.Interfaces.Core
+{
+    public interface IFilterCondition
+    {
+    }
+}
