@@ -178,7 +178,7 @@ namespace LANBENEX.Framework.Core
         {
             if (DbConfig.ServerType == DbConfig.DbType.MYSQL)
             {
-                return $"TIMESTAMPDIFF({type},{endDate}, {startDate})";
+                return $"TIMESTAMPDIFF({type},{startDate}, {endDate})";
             }
             if (DbConfig.ServerType == DbConfig.DbType.MSSQL)
             {
