@@ -86,6 +86,9 @@ namespace Tests
             Assert.Equal(new[] { "T-L1" }, Codes(table));
             Assert.Equal(0, bl.LoadCbb(out table, new FilterCondition { FieldName = "Code", Comparison = Comparison.Equal, Value = "T-L2" }));
             Assert.Equal(new[] { "T-L2" }, Codes(table));
+            Assert.Equal(0, bl.LoadCbb(out table, new FilterCondition { FieldName = "Code", Comparison = Comparison.GreaterEqual, Value = "T-L1" },
+                new FilterCondition { FieldName = "Code", Comparison = Comparison.LessEqual, Value = "T-L2" }));
+            Assert.Equal(new[] { "T-L1", "T-L2" }, Codes(table));
         }
 
         [Fact]
@@ -106,6 +109,7 @@ namespace Tests
             Insert("T-K1", "Kiwi");
             Assert.Equal(5, bl.InsertData(new Item { Code = "T-K1", Name = "Kiwi again" }));
             Assert.Equal("Kiwi", Scalar<string>("SELECT Name FROM items WHERE 1=1", "T-K1"));
+            Assert.Equal((int)ReturnCodeEnum.DuplicateKey, new ItemDao().InsertData(new Item { Code = "T-K1", Name = "Kiwi twice" }));
             Assert.Equal(8, bl.UpdateData(new Item { Code = "T-K2", Name = "Kumquat" }));
         }
 
@@ -115,6 +119,18 @@ namespace Tests
             var tooLong = "T-" + new string('x', 30);
             Assert.Equal((int)ReturnCodeEnum.ExceptionOccured, bl.InsertData(new Item { Code = tooLong, Name = "Too long" }));
             Assert.Equal(0L, Scalar<long>("SELECT COUNT(*) FROM items WHERE 1=1", tooLong));
+        }
+
+        [Fact]
+        public void Selects_WhoseSqlFails_ReturnTheErrorCode()
+        {
+            var missing = new SqlQueryBuilder().AddQuery("SELECT Code FROM no_such_table");
+            DataTable table;
+            DataSet dataSet;
+            List<Item> items;
+            Assert.Equal((int)ReturnCodeEnum.ExceptionOccured, DataAccessHelper.ExecuteDataTable(missing, out table));
+            Assert.Equal((int)ReturnCodeEnum.ExceptionOccured, DataAccessHelper.ExecuteDataSet(missing, out dataSet));
+            Assert.Equal((int)ReturnCodeEnum.ExceptionOccured, DataAccessHelper.ExecuteQuery(missing, out items));
         }
 
         [Fact]
@@ -147,6 +163,7 @@ namespace Tests
             var query = new SqlQueryBuilder().AddQuery("SELECT Qty FROM items WHERE 1=1").AddWhere(LogicOperator.And, "Code", Comparison.Equal, "T-C1");
             Assert.Equal(0, DataAccessHelper.ExecuteScalar(query, out value));
             Assert.Equal(9, Convert.ToInt32(value));
+            Assert.Equal(0, Scalar<int>("SELECT Qty FROM items WHERE 1=1", "T-C2"));
         }
 
         [Fact]
@@ -186,6 +203,8 @@ namespace Tests
                     DataAccessHelper.ExecuteNoneQuery(query, context);
                     if (commit) context.CommitTransaction();
                     else context.RollbackTransaction();
+                    context.BeginTransaction(IsolationLevel.ReadCommitted);
+                    context.RollbackTransaction();
                 }
                 Assert.Equal(commit ? 1L : 0L, Scalar<long>("SELECT COUNT(*) FROM items WHERE 1=1", "T-T1"));
             }

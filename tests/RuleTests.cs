@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using LANBENEX.Framework.Core;
 using LANBENEX.Framework.Data.DataContext;
@@ -42,6 +43,12 @@ namespace Tests
         }
 
         [Fact]
+        public void ParametersAddedWithADirection_KeepIt()
+        {
+            Assert.Equal(ParameterDirection.Output, new Devart.Data.MySql.MySqlCommand().Parameters.Add("@Id", null, ParameterDirection.Output).Direction);
+        }
+
+        [Fact]
         public void SqlFunction_MySqlForms()
         {
             Assert.Equal("`Name`", SqlFunction.SpecialFieldName("Name"));
@@ -74,6 +81,7 @@ namespace Tests
             Assert.Equal("Top(5)", SqlFunction.Top(5));
             Assert.Equal("", SqlFunction.Limited(5));
             Assert.Equal("EXEC sp @a, @b", SqlFunction.ExecProcedure("sp(@a, @b)"));
+            Assert.Equal("EXEC sp", SqlFunction.ExecProcedure("sp()").Trim());
             Assert.Equal("OUTPUT inserted.ID", SqlFunction.GetInsertId());
             Assert.StartsWith("BEGIN TRAN", SqlFunction.InsertOrUpdate("INSERT INTO t (a) VALUES (@a)", "UPDATE t SET a = @a"));
             Assert.Equal("CHARINDEX('O''Neil\\',Name,0)>0", SqlFunction.INSTR("Name", "O'Neil\\"));
@@ -101,6 +109,7 @@ namespace Tests
             Assert.Equal("AND Code  IN ('A01','O''B')", Where(Filter("Code", Comparison.In, "A01, O'B")));
             Assert.Equal("AND Code  NOT  IN ('A01','B02')", Where(Filter("Code", Comparison.NotIn, new[] { "A01", "B02" })));
             Assert.Equal("AND Id NOT  IN (1,2)", new SqlQueryBuilder().AddWhere(LogicOperator.And, "Id", Comparison.NotIn, "1, 2", type: DataType.Numeric).SqlCommandText.Trim());
+            Assert.Equal("AND Id IN (3,4)", new SqlQueryBuilder().AddWhere(LogicOperator.And, "Id", Comparison.In, new[] { 3, 4 }, type: DataType.Numeric).SqlCommandText.Trim());
             Assert.Equal("AND  (INSTR(Name,'a')>0 OR INSTR(Name,'b')>0 OR 1<>1)", Where(Filter("Name", Comparison.InStr, "a, b")));
         }
 

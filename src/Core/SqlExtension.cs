@@ -35,7 +35,7 @@ namespace LANBENEX.Framework.Core
         }
         public static DbParameter Add(this DbParameterCollection param, string parameterName, object value, ParameterDirection direction)
         {
-            var p = DataAccessHelper.CreateParameter(parameterName, value);
+            var p = DataAccessHelper.CreateParameter(parameterName, value, direction);
             param.Add(p);
             return p;
         }

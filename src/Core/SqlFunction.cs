@@ -220,7 +220,7 @@ namespace LANBENEX.Framework.Core
             if (DbConfig.ServerType == DbConfig.DbType.MSSQL)
             {
                 command = command.Trim().TrimEnd(';');
-                var regex = new Regex(@"(?<Name>[a-z,0-9_]+)(?:\s*[(]\s*)(?<param>[^)]+)\s*[)]",
+                var regex = new Regex(@"(?<Name>[a-z,0-9_.]+)(?:\s*[(]\s*)(?<param>[^)]*)\s*[)]",
                            RegexOptions.IgnoreCase);
                 var m = regex.Match(command);
                 if (m.Success)

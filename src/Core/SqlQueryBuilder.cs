@@ -212,12 +212,16 @@ namespace LANBENEX.Framework.Core
             string cause = "";
             parameter = null;
             string paraName = string.IsNullOrEmpty(parameterName) ? GetParameterName(fieldName) : parameterName;
+            while (_parameters.Exists((DbParameter p) => p.ParameterName == GetParameterName(paraName)))
+            {
+                paraName = GetParameterName(paraName) + "_";
+            }
 
             string valueStr = string.Empty;
 
             if (value != null && value.GetType().BaseType.FullName == typeof(Array).FullName)
             {
-                valueStr = string.Join(",", (value as string[]));
+                valueStr = string.Join(",", ((Array)value).Cast<object>());
             }
             else
             {

@@ -110,7 +110,7 @@ namespace LANBENEX.Framework.Core.Base
                     else dataContext.RollbackTransaction();
                 }
             }
-            if (!existed)
+            if (nRes == 0 && !existed)
             {
                 LoggerManager.Write(LoggerManager.Level.Error, "DataNotFound");
                 return 8;

@@ -30,8 +30,8 @@ namespace LANBENEX.Framework.Data.DataContext
                 using (LanbenexFWDataContext context = new LanbenexFWDataContext())
                 {
                     dtResult = context.SelectDataTable(query.SqlCommandText, query.Parameters.ToArray());
+                    return context.ReturnCode;
                 }
-                return CommonData.DbReturnCode.Succeed;
             }
             catch (Exception ex)
             {
@@ -54,8 +54,8 @@ namespace LANBENEX.Framework.Data.DataContext
                 using (LanbenexFWDataContext context = new LanbenexFWDataContext())
                 {
                     dtResult = context.SelectDataSet(query.SqlCommandText, query.Parameters.ToArray());
+                    return context.ReturnCode;
                 }
-                return CommonData.DbReturnCode.Succeed;
             }
             catch (Exception ex)
             {
@@ -79,8 +79,8 @@ namespace LANBENEX.Framework.Data.DataContext
                 using (LanbenexFWDataContext context = new LanbenexFWDataContext())
                 {
                     listObject = context.SelectObject<T>(query.SqlCommandText, query.Parameters.ToArray());
+                    return context.ReturnCode;
                 }
-                return CommonData.DbReturnCode.Succeed;
             }
             catch (Exception ex)
             {
@@ -131,6 +131,13 @@ namespace LANBENEX.Framework.Data.DataContext
                 }
                 LoggerManager.Write(LoggerManager.Level.Error, ex.ToString());
                 throw;
+            }
+            finally
+            {
+                if (autoCreateTransaction)
+                {
+                    ((LanbenexFWDataContext)context).Dispose();
+                }
             }
         }
         #endregion
@@ -199,7 +206,7 @@ namespace LANBENEX.Framework.Data.DataContext
                         }
                         command.Parameters.AddRange(query.Parameters.ToArray());
                         object result = command.ExecuteScalar();
-                        if (Convert.IsDBNull(result))
+                        if (result == null || Convert.IsDBNull(result))
                         {
                             scalarValue = default(T);
                         }
@@ -230,10 +237,10 @@ namespace LANBENEX.Framework.Data.DataContext
         /// <returns></returns>
         public static IDataReader ExecuteDataReader(ISqlQueryBuilder query)
         {
+            LanbenexFWDataContext context = new LanbenexFWDataContext();
             try
             {
                 IDataReader dataReader;
-                LanbenexFWDataContext context = new LanbenexFWDataContext();
                 using (DbCommand command = LanbenexFWDataContext.GetDbCommand(query.SqlCommandText, context.Connection, context.Transaction))
                 {
                     if (context.Connection.State != ConnectionState.Open)
@@ -247,6 +254,7 @@ namespace LANBENEX.Framework.Data.DataContext
             }
             catch (Exception ex)
             {
+                context.Dispose();
                 LoggerManager.Write(LoggerManager.Level.Error, ex.ToString());
                 throw;
             }
@@ -312,7 +320,7 @@ namespace LANBENEX.Framework.Data.DataContext
         }
         private static int ProcessMySqlException(Exception ex)
         {
-            switch (((Devart.Data.MySql.MySqlException)ex.InnerException).ErrorCode)
+            switch ((ex as Devart.Data.MySql.MySqlException ?? (Devart.Data.MySql.MySqlException)ex.InnerException).ErrorCode)
             {
                 case 1045:
                     // Sai tai khoan hoac mat khau
@@ -350,7 +358,7 @@ namespace LANBENEX.Framework.Data.DataContext
         {
             int returnCode = CommonData.DbReturnCode.Succeed;
 
-            int errCode = ((System.Data.SqlClient.SqlException)ex.InnerException).Number;
+            int errCode = (ex as System.Data.SqlClient.SqlException ?? (System.Data.SqlClient.SqlException)ex.InnerException).Number;
 
             #region Error Code
 

@@ -24,6 +24,7 @@ namespace LANBENEX.Framework.Data.DataContext
         /// <summary>
         /// Insert ID
         /// </summary>
+        [ThreadStatic]
         static long InsertId;
         public DbConnection Connection { get; set; }
         public DbTransaction Transaction { get; set; }
@@ -91,6 +92,7 @@ namespace LANBENEX.Framework.Data.DataContext
                 throw new Exception("Transaction chưa được khởi tạo. Không thể commit.");
             }
             Transaction.Commit();
+            Transaction = null;
             Connection.Close();
         }
 
@@ -260,7 +262,7 @@ namespace LANBENEX.Framework.Data.DataContext
         }
         internal DataTable GetDataTableStructure(string tableName)
         {
-            StringBuilder strBuilder = new StringBuilder("SELECT * FROM `" + (tableName ?? "").Replace("`", "``") + "` WHERE 1 = 1;");
+            StringBuilder strBuilder = new StringBuilder("SELECT * FROM " + SetCommandText("`" + (tableName ?? "").Replace("`", "``") + "`", "[" + (tableName ?? "").Replace("]", "]]") + "]") + " WHERE 1 = 1;");
             return SelectDataTable(strBuilder.ToString());
         }
 
@@ -290,7 +292,7 @@ namespace LANBENEX.Framework.Data.DataContext
             tbResult = new DataTable();
             try
             {
-                new MySqlDataAdapter(query, GetConnectionStringRawSql()).Fill(tbResult);
+                (DbConfig.ServerType == DbConfig.DbType.MySql ? (DbDataAdapter)new MySqlDataAdapter(query, GetConnectionStringRawSql()) : new SqlDataAdapter(query, GetConnectionStringRawSql())).Fill(tbResult);
                 return CommonData.DbReturnCode.Succeed;
             }
             catch (Exception ex)
@@ -329,7 +331,7 @@ namespace LANBENEX.Framework.Data.DataContext
         }
         private static int ProcessMySqlException(Exception ex)
         {
-            switch (((MySqlException)ex.InnerException).ErrorCode)
+            switch ((ex as MySqlException ?? (MySqlException)ex.InnerException).ErrorCode)
             {
                 case 1045:
                     // Sai tai khoan hoac mat khau
@@ -367,7 +369,7 @@ namespace LANBENEX.Framework.Data.DataContext
         {
             int returnCode = CommonData.DbReturnCode.Succeed;
 
-            int errCode = ((System.Data.SqlClient.SqlException)ex.InnerException).Number;
+            int errCode = (ex as System.Data.SqlClient.SqlException ?? (System.Data.SqlClient.SqlException)ex.InnerException).Number;
 
             #region Error Code
 
