@@ -86,7 +86,7 @@ namespace LANBENEX.Framework.Core.Base
             if (existed)
             {
                 LoggerManager.Write(LoggerManager.Level.Error, "DuplicateKey");
-                return 5;
+                return CommonData.DbReturnCode.DuplicateKey;
             }
             return nRes;
         }
@@ -113,7 +113,7 @@ namespace LANBENEX.Framework.Core.Base
             if (nRes == 0 && !existed)
             {
                 LoggerManager.Write(LoggerManager.Level.Error, "DataNotFound");
-                return 8;
+                return CommonData.DbReturnCode.DataNotFound;
             }
             return nRes;
         }

@@ -307,7 +307,7 @@ namespace LANBENEX.Framework.Data.DataContext
                     case DbConfig.DbType.MSSQL:
                         return ProcessMsSqlException(ex);
                     default:
-                        return 10;
+                        return (int)ReturnCodeEnum.ExceptionOccured;
                 }
             }
             catch
@@ -315,43 +315,43 @@ namespace LANBENEX.Framework.Data.DataContext
                 // Service Error Code
 
                 LoggerManager.Write(LoggerManager.Level.Error, ex.ToString());
-                return 10;
+                return (int)ReturnCodeEnum.ExceptionOccured;
             }
         }
         private static int ProcessMySqlException(Exception ex)
         {
             switch ((ex as Devart.Data.MySql.MySqlException ?? (Devart.Data.MySql.MySqlException)ex.InnerException).ErrorCode)
             {
-                case 1045:
+                case MySqlErrorNumber.AccessDenied:
                     // Sai tai khoan hoac mat khau
                     return CommonData.DbReturnCode.AccessDenied;
-                case 1062:
+                case MySqlErrorNumber.DuplicateKey:
                     // Trung khoa chinh
-                    return 2;
-                case 1452:
+                    return (int)ReturnCodeEnum.DuplicateKey;
+                case MySqlErrorNumber.ForgeignKeyNotExist:
                     // Khong tim duoc khoa ngoai
-                    return 3;
-                case 1451:
+                    return (int)ReturnCodeEnum.ForgeignKeyNotExist;
+                case MySqlErrorNumber.ForgeignKeyViolation:
                     // Dang su dung khoa ngoai nay
-                    return 4;
-                case 1049:
+                    return (int)ReturnCodeEnum.ForeignKeyViolation;
+                case MySqlErrorNumber.InvalidDatabase:
                     // Khong tim thay database
-                    return 5;
-                case 2005:
+                    return (int)ReturnCodeEnum.InvalidDatabase;
+                case MySqlErrorNumber.InvalidHost:
                     // Khong tim thay host
-                    return 6;
-                case 1042:
+                    return (int)ReturnCodeEnum.InvalidHost;
+                case MySqlErrorNumber.LostConnection:
                     // Mat ket noi den database
-                    return 7;
-                case 1205:
+                    return (int)ReturnCodeEnum.LostConnection;
+                case MySqlErrorNumber.LockWaitTimeoutExceeded:
                     //Lock wait timeout exceeded; try restarting transaction
-                    return 8;
-                case 1213:
+                    return (int)ReturnCodeEnum.LockWaitTimeoutExceeded;
+                case MySqlErrorNumber.DeadlockFound:
                     //Deadlock found when trying to get lock; try restarting transaction
-                    return 9;
+                    return (int)ReturnCodeEnum.DeadlockFound;
                 default:
                     // Loi ky the
-                    return 10;
+                    return (int)ReturnCodeEnum.ExceptionOccured;
             }
         }
         private static int ProcessMsSqlException(Exception ex)
@@ -364,28 +364,28 @@ namespace LANBENEX.Framework.Data.DataContext
 
             switch (errCode)
             {
-                case 18456: // T   ên đăng nhập hoặc mật khẩu không chính xác
+                case MsSqlErrorNumber.AccessDenied: // Tên đăng nhập hoặc mật khẩu không chính xác
                     returnCode = CommonData.DbReturnCode.AccessDenied;
                     break;
-                case 2601: // Sai Khóa (key) trên bảng
+                case MsSqlErrorNumber.DuplicateKey: // Sai Khóa (key) trên bảng
                     returnCode = CommonData.DbReturnCode.DuplicateKey;
                     break;
-                case 53: // Sai Hostname
+                case MsSqlErrorNumber.InvalidHost: // Sai Hostname
                     returnCode = CommonData.DbReturnCode.InvalidHost;
                     break;
-                case -1:
+                case MsSqlErrorNumber.IsCloseConnection:
                     returnCode = CommonData.DbReturnCode.LostConnection;
                     break;
-                case 547: // FK Error , Câu lệnh CONSTRAINT bị xung đột với khóa FOREIGN KEY
+                case MsSqlErrorNumber.ForgeignKeyViolation: // FK Error , Câu lệnh CONSTRAINT bị xung đột với khóa FOREIGN KEY
                     returnCode = CommonData.DbReturnCode.ForeignKeyViolation;
                     break;
-                case 4060: // Database không tồn tại
+                case MsSqlErrorNumber.InvalidDatabase: // Database không tồn tại
                     returnCode = CommonData.DbReturnCode.InvalidDatabase;
                     break;
-                case 10054: // Lost connection
+                case MsSqlErrorNumber.LostConnection: // Lost connection
                     returnCode = CommonData.DbReturnCode.LostConnection;
                     break;
-                case -2: // Time out
+                case MsSqlErrorNumber.TimeOut: // Time out
                     returnCode = CommonData.DbReturnCode.LockWaitTimeoutExceeded;
                     break;
                 default:
