@@ -58,11 +58,11 @@ namespace LANBENEX.Framework.Core
             param.Add(p);
             return p;
         }
-        public static long InsertId(this System.Data.Common.DbCommand parm)
+        public static long InsertId(this DbCommand parm)
         {
             return LanbenexFWDataContext.GetInsertId(parm);
         }
-        public static long ExecuteNonQuery(this System.Data.Common.DbCommand parm, bool InsertId)
+        public static long ExecuteNonQuery(this DbCommand parm, bool InsertId)
         {
             return LanbenexFWDataContext.ExecuteNonQuery(parm, InsertId);
         }

@@ -31,7 +31,7 @@ namespace LANBENEX.Framework.Core
             {
                 DbParameter dbParameter = null;
                 builder.AppendLine(((condition.LogicOperator == LogicOperator.And) ? " AND " : " OR ") + CreateComparisonClause(out dbParameter, condition.FieldName, condition.Comparison, condition.Value, condition.ParameterName, condition.Type));
-                if (dbParameter != null && !_parameters.Exists((DbParameter p) => p.ParameterName == dbParameter.ParameterName))
+                if (dbParameter != null && !_parameters.Exists(p => p.ParameterName == dbParameter.ParameterName))
                 {
                     _parameters.Add(dbParameter);
                 }
@@ -39,7 +39,7 @@ namespace LANBENEX.Framework.Core
             else
             {
                 builder.AppendLine(condition.WhereStatement);
-                if (!string.IsNullOrEmpty(condition.ParameterName) && !_parameters.Exists((DbParameter p) => p.ParameterName == condition.ParameterName))
+                if (!string.IsNullOrEmpty(condition.ParameterName) && !_parameters.Exists(p => p.ParameterName == condition.ParameterName))
                 {
                     _parameters.Add(DataAccessHelper.CreateParameter(condition.ParameterName, condition.Value));
                 }
@@ -212,7 +212,7 @@ namespace LANBENEX.Framework.Core
             string cause = "";
             parameter = null;
             string paraName = string.IsNullOrEmpty(parameterName) ? GetParameterName(fieldName) : parameterName;
-            while (_parameters.Exists((DbParameter p) => p.ParameterName == GetParameterName(paraName)))
+            while (_parameters.Exists(p => p.ParameterName == GetParameterName(paraName)))
             {
                 paraName = GetParameterName(paraName) + "_";
             }
@@ -295,15 +295,15 @@ namespace LANBENEX.Framework.Core
             if (comparisonOperator == Comparison.In || comparisonOperator == Comparison.NotIn || comparisonOperator == Comparison.InStr
                 || comparisonOperator == Comparison.IsNull || comparisonOperator == Comparison.IsNotNull)
             {
-                ret = string.Format("{0}", cause);
+                ret = cause;
             }
             else
             {
-                parameter = DataAccessHelper.CreateParameter(string.Format("{0}", GetParameterName(paraName)), value);
+                parameter = DataAccessHelper.CreateParameter(GetParameterName(paraName), value);
                 if (comparisonOperator == Comparison.Like || comparisonOperator == Comparison.NotLike
                     || comparisonOperator == Comparison.LikeB || comparisonOperator == Comparison.NotLikeB)
                 {
-                    ret = string.Format("{0}", cause);
+                    ret = cause;
                 }
                 else
                 {
