@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.Common;
 using System.Linq;
-using System.Text;
 using Devart.Data.MySql;
 using LANBENEX.Framework.Entities;
 using LANBENEX.Framework.Core;
@@ -101,7 +100,7 @@ namespace LANBENEX.Framework.Data.DataContext
         #region "LanbenexDataContext: Implement"
 
         #region "Select"
-        internal DataTable SelectDataTable(string strBuilder, params DbParameter[] parameters)
+        internal DataTable SelectDataTable(string sql, params DbParameter[] parameters)
         {
             if (ReturnCode != CommonData.DbReturnCode.Succeed)
             {
@@ -109,7 +108,7 @@ namespace LANBENEX.Framework.Data.DataContext
             }
             try
             {
-                using (DbCommand command = GetDbCommand(strBuilder.ToString(), Connection, Transaction))
+                using (DbCommand command = GetDbCommand(sql, Connection, Transaction))
                 {
                     foreach (DbParameter parm in parameters)
                     {
@@ -148,10 +147,10 @@ namespace LANBENEX.Framework.Data.DataContext
                     }
                     using (DbDataAdapter ada = GetDataAdapter(command))
                     {
-                        DataSet tb = new DataSet();
-                        ada.Fill(tb);
+                        DataSet dataSet = new DataSet();
+                        ada.Fill(dataSet);
                         ReturnCode = CommonData.DbReturnCode.Succeed;
-                        return tb;
+                        return dataSet;
                     }
                 }
             }
@@ -162,7 +161,7 @@ namespace LANBENEX.Framework.Data.DataContext
                 return null;
             }
         }
-        internal List<T> SelectObject<T>(string sql, params DbParameter[] parm)
+        internal List<T> SelectObject<T>(string sql, params DbParameter[] parameters)
         {
             if (ReturnCode != CommonData.DbReturnCode.Succeed)
             {
@@ -180,7 +179,7 @@ namespace LANBENEX.Framework.Data.DataContext
                     {
                         using (DbCommand command = GetDbCommand(sql, conn, trans))
                         {
-                            foreach (DbParameter item in parm)
+                            foreach (DbParameter item in parameters)
                             {
                                 command.Parameters.Add(item);
                             }
@@ -212,7 +211,7 @@ namespace LANBENEX.Framework.Data.DataContext
                 }
                 else
                 {
-                    System.Type type = System.Nullable.GetUnderlyingType(typeof(T));
+                    Type type = Nullable.GetUnderlyingType(typeof(T));
                     if (type != null)
                     {
                         while (reader.Read())
@@ -262,8 +261,7 @@ namespace LANBENEX.Framework.Data.DataContext
         }
         internal DataTable GetDataTableStructure(string tableName)
         {
-            StringBuilder strBuilder = new StringBuilder("SELECT * FROM " + SetCommandText("`" + (tableName ?? "").Replace("`", "``") + "`", "[" + (tableName ?? "").Replace("]", "]]") + "]") + " WHERE 1 = 1;");
-            return SelectDataTable(strBuilder.ToString());
+            return SelectDataTable("SELECT * FROM " + SetCommandText("`" + (tableName ?? "").Replace("`", "``") + "`", "[" + (tableName ?? "").Replace("]", "]]") + "]") + " WHERE 1 = 1;");
         }
 
         internal static string GetConnectionStringRawSql()
@@ -425,13 +423,13 @@ namespace LANBENEX.Framework.Data.DataContext
             }
             return new SqlCommand(commandText, connection as SqlConnection);
         }
-        internal static DbCommand GetDbCommand(string commandText, DbConnection connection, DbTransaction transacion)
+        internal static DbCommand GetDbCommand(string commandText, DbConnection connection, DbTransaction transaction)
         {
             if (DbConfig.ServerType == DbConfig.DbType.MySql)
             {
-                return new MySqlCommand(commandText, connection as MySqlConnection, transacion as MySqlTransaction);
+                return new MySqlCommand(commandText, connection as MySqlConnection, transaction as MySqlTransaction);
             }
-            return new SqlCommand(commandText, connection as SqlConnection, transacion as SqlTransaction);
+            return new SqlCommand(commandText, connection as SqlConnection, transaction as SqlTransaction);
         }
         internal static DbCommand GetDbCommand()
         {
@@ -442,31 +440,31 @@ namespace LANBENEX.Framework.Data.DataContext
             return new SqlCommand();
         }
 
-        internal static long GetInsertId(DbCommand parm)
+        internal static long GetInsertId(DbCommand command)
         {
             if (DbConfig.ServerType == DbConfig.DbType.MySql)
             {
-                return (parm as MySqlCommand).InsertId;
+                return (command as MySqlCommand).InsertId;
             }
             return InsertId;
         }
 
-        internal static long ExecuteNonQuery(DbCommand parm, bool insertID)
+        internal static long ExecuteNonQuery(DbCommand command, bool insertId)
         {
             long result = 0;
             if (DbConfig.ServerType == DbConfig.DbType.MySql)
             {
-                result = parm.ExecuteNonQuery();
+                result = command.ExecuteNonQuery();
             }
             else
             {
-                if (insertID)
+                if (insertId)
                 {
-                    InsertId = Convert.ToInt64(parm.ExecuteScalar());
+                    InsertId = Convert.ToInt64(command.ExecuteScalar());
                 }
                 else
                 {
-                    result = parm.ExecuteNonQuery();
+                    result = command.ExecuteNonQuery();
                 }
             }
             return result;
